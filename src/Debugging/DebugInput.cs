@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace _Project.Code.Gameplay.Debugging
+{
+	/// <summary>
+	/// An empty component with no fields or behaviour.
+	/// </summary>
+	public class DebugInput : MonoBehaviour
+	{
+	}
+}
