@@ -86,7 +86,7 @@ namespace _Project.Code.Gameplay.Colors
         /// <summary>
         /// Get a color with different alpha.
         /// </summary>
-        public static Color WithAlpha(Color color, float alpha)
+        public static Color WithAlpha(this Color color, float alpha)
         {
             return new Color(color.r, color.g, color.b, alpha);
         }

@@ -16,15 +16,30 @@ namespace UnityEngine
         /// <summary>Called by Reset so the other stand-ins drop their state.</summary>
         public static event Action ResetWork;
 
+        /// <summary>One frame of deltaTime unscaled seconds (Time.deltaTime is it times Time.timeScale).</summary>
         public static void Step(float deltaTime)
         {
-            // TODO(engine stand-in): advance Time and run the frame.
+            Time.Advance(deltaTime);
+            Scene.Frame++;
+            Scene.RunStarts();
+            Scene.Broadcast("FixedUpdate");
+            Scene.RunTriggers();
+            Scene.Broadcast("Update");
+            Scene.RunCoroutines();
+            Scene.RunInvokes();
             FrameWork?.Invoke();
+            Scene.RunDestroys();
         }
 
+        /// <summary>
+        /// Destroys the scene at once (OnDisable, OnDestroy run), drops pending destroys, coroutines,
+        /// invokes and trigger contacts, resets Time (0, timeScale 1), then raises ResetWork.
+        /// Prefabs made with GameObject.CreatePrefab stay usable.
+        /// </summary>
         public static void Reset()
         {
-            // TODO(engine stand-in): clear the scene and Time.
+            Scene.Clear();
+            Time.Reset();
             ResetWork?.Invoke();
         }
     }

@@ -1,0 +1,8 @@
+namespace _Project.Code.Gameplay.Audio
+{
+    public enum SfxType
+    {
+        Positive,
+        Negative
+    }
+}

@@ -1,0 +1,9 @@
+namespace _Project.Code.Gameplay.Battle
+{
+    public enum BossState
+    {
+        Neutral,
+        Zero,
+        One
+    }
+}

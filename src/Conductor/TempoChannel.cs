@@ -1,0 +1,9 @@
+namespace _Project.Code.Gameplay.Conductor
+{
+    public enum TempoChannel
+    {
+        Global,
+        Player,
+        Spawning
+    }
+}

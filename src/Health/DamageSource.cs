@@ -1,0 +1,9 @@
+namespace _Project.Code.Gameplay.Health
+{
+    public enum DamageSource
+    {
+        Enemy,
+        Obstacle,
+        WrongHit
+    }
+}

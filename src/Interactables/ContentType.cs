@@ -1,0 +1,7 @@
+namespace _Project.Code.Gameplay.Interactables
+{
+    public enum ContentType
+    {
+        Enemy
+    }
+}

@@ -1,0 +1,8 @@
+namespace _Project.Code.Gameplay.Interactables
+{
+    public enum ReflectionState
+    {
+        Normal,
+        Reflected
+    }
+}

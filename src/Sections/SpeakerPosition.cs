@@ -1,0 +1,9 @@
+namespace _Project.Code.Gameplay.Sections
+{
+    public enum SpeakerPosition
+    {
+        Left,
+        Center,
+        Right
+    }
+}

@@ -1,0 +1,8 @@
+namespace _Project.Code.Gameplay.Services.Input
+{
+    public enum MovementDirection
+    {
+        Clockwise,
+        CounterClockwise
+    }
+}
