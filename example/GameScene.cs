@@ -106,7 +106,7 @@ namespace _Project.Code.Example
             Spawn<RunStarter>("RunStarter", s => s.With("_runConfig", run));
         }
 
-        /// <summary>A warm-up phase (checkpoint), an enemy phase, an intermission and a boss phase.</summary>
+        /// <summary>A warm-up phase (checkpoint), an enemy phase, a lull, an intermission and a boss phase.</summary>
         private static List<BattleStep> BattleSteps()
         {
             var coin = Content<Coin>("Coin");
@@ -133,8 +133,13 @@ namespace _Project.Code.Example
 
             var enemies = Asset<BattlePhase>("Enemies").With("Segments", new List<BattleSegment>
             {
-                Segment(Pattern("EnemiesOne", legend, BarCount.Two, Row("1"), Row("")), maxPlays: 2),
-                Segment(Pattern("EnemiesZero", legend, BarCount.Two, Row("0"), Row("")), maxPlays: 2)
+                Segment(Pattern("EnemiesOneThenZero", legend, BarCount.Two, Row("1"), Row("0")), maxPlays: 1)
+            });
+
+            // Empty bars, so the enemies reach the player before the intermission starts.
+            var lull = Asset<BattlePhase>("Lull").With("Segments", new List<BattleSegment>
+            {
+                Segment(Pattern("Empty", legend, BarCount.Two, Row(""), Row("")), maxPlays: 5)
             });
 
             var intermission = Asset<Intermission>("Respite").With("Lines", new List<DialogueLine>
@@ -156,7 +161,7 @@ namespace _Project.Code.Example
                 Segment(Pattern("BossEnemies", legend, BarCount.Two, Row("1"), Row("")), maxPlays: -1)
             });
 
-            return new List<BattleStep> { warmup, enemies, intermission, bossPhase };
+            return new List<BattleStep> { warmup, enemies, lull, intermission, bossPhase };
         }
 
         /// <summary>The four event configurators, each with a few mappings.</summary>
@@ -175,8 +180,6 @@ namespace _Project.Code.Example
                     Sound(GameplayEventType.OrBombActivated, "bomb", true),
                     Sound(GameplayEventType.NegateActivated, "negate-start"),
                     Sound(GameplayEventType.NegateEnded, "negate-end"),
-                    Sound(GameplayEventType.ContentSpawned, "spawn-blip", true),
-                    Sound(GameplayEventType.ContentDestroyed, "despawn-blip", true),
                     Sound(GameplayEventType.BossDamaged, "boss-hit"),
                     Sound(GameplayEventType.BossBlocked, "boss-block"),
                     Sound(GameplayEventType.BossDefeated, "boss-down")
@@ -195,7 +198,9 @@ namespace _Project.Code.Example
             configurators.AddComponent<VFXEventConfigurator>().With("_responses", new List<VFXEventResponse>
             {
                 new VFXEventResponse().With("EventType", GameplayEventType.EnemyDefeated).With("VFXPrefab", sparks),
-                new VFXEventResponse().With("EventType", GameplayEventType.OrBombActivated).With("VFXPrefab", sparks)
+                new VFXEventResponse().With("EventType", GameplayEventType.OrBombActivated).With("VFXPrefab", sparks),
+                new VFXEventResponse().With("EventType", GameplayEventType.ContentSpawned).With("VFXPrefab", sparks),
+                new VFXEventResponse().With("EventType", GameplayEventType.ContentDestroyed).With("VFXPrefab", sparks)
             });
 
             var overlay = configurators.AddComponent<UIDocument>();

@@ -62,11 +62,11 @@ namespace _Project.Code.Example
             return element != null;
         }
 
-        /// <summary>A navigation submit on the focused element.</summary>
+        /// <summary>A navigation submit on the focused element, or on the topmost screen when none has focus.</summary>
         public static void Submit()
         {
-            UIDocument.Shown.FirstOrDefault()?.rootVisualElement.focusController.focusedElement
-                ?.SendEvent(NavigationSubmitEvent.GetPooled());
+            var top = UIDocument.Shown.LastOrDefault()?.rootVisualElement;
+            (top?.focusController.focusedElement ?? top)?.SendEvent(NavigationSubmitEvent.GetPooled());
         }
 
         /// <summary>Each shown screen, then each of its shown elements that has a name or text.</summary>

@@ -1,7 +1,5 @@
 using System;
 using _Project.Code.Core.Events;
-using _Project.Code.Gameplay.Conductor;
-using _Project.Code.Gameplay.Services.Input;
 using UnityEngine;
 
 namespace _Project.Code.Gameplay.Audio

@@ -332,8 +332,10 @@ namespace _Project.Code.Gameplay.Player
             if (!CanUseBomb || !CanAttack()) return;
 
             _orCharge = 0f;
+            _eventBus?.Publish(new OrChargeChangedEvent());
             _playerAnimator?.TriggerOr();
             ClearEnemiesInRange();
+            _eventBus?.Publish(new OrBombActivatedEvent { Position = transform.position });
             StartAttackCooldown();
             SetDebugAttack(_orAttackColor);
         }
@@ -413,6 +415,8 @@ namespace _Project.Code.Gameplay.Player
             // Charge is capped at 1; for example, with 0.25 per hit, four correct hits arm the
             // bomb.
             _orCharge = Mathf.Min(1f, _orCharge + _config.ChargePerHit);
+            _eventBus?.Publish(new ComboChangedEvent());
+            _eventBus?.Publish(new OrChargeChangedEvent());
 
             if (isAndAttack)
             {
@@ -437,6 +441,7 @@ namespace _Project.Code.Gameplay.Player
             // A wrong hit resets the combo and costs 1 health, but leaves the bomb charge as it
             // was.
             _comboCount = 0;
+            _eventBus?.Publish(new ComboChangedEvent());
             _playerHealth?.TakeDamage(1, DamageSource.WrongHit);
 
             if (isAndAttack)
@@ -490,6 +495,7 @@ namespace _Project.Code.Gameplay.Player
         private void StartNegateFlip()
         {
             _isNegating = true;
+            _eventBus?.Publish(new NegateActivatedEvent());
             _heldDirection = null;
             _isSnapping = false;
 
@@ -523,6 +529,7 @@ namespace _Project.Code.Gameplay.Player
             _targetAngle = _currentAngle;
             _isNegating = false;
             _negateTween = null;
+            _eventBus?.Publish(new NegateEndedEvent());
         }
 
         private void StartSnapToLane(int laneIndex)

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using _Project.Code.Core.Events;
 using _Project.Code.Core.Factory;
 using _Project.Code.Core.ObjectPool;
+using _Project.Code.Core.Services;
 using _Project.Code.Core.Utilities;
 using _Project.Code.Gameplay.Battle;
 using _Project.Code.Gameplay.Interactables;
@@ -99,6 +101,7 @@ namespace _Project.Code.Gameplay.Spawning
                 if (spawnedObj != null)
                 {
                     segment.SetContentAtCell(visualSide, 0, spawnedObj);
+                    PublishContentEvent(new ContentSpawnedEvent { Position = spawnedObj.transform.position });
                 }
             }
 
@@ -119,6 +122,7 @@ namespace _Project.Code.Gameplay.Spawning
                 // Undoes any wall tiling before pooling, so a reused instance does not carry extra
                 // children or a widened collider into a non-wall cell.
                 CleanupWallFill(obj);
+                PublishContentEvent(new ContentDestroyedEvent { Position = obj.transform.position });
 
                 // Try to return to factory pool
                 if (obj.TryGetComponent<PoolableMonoBehaviour>(out var poolable))
@@ -141,6 +145,14 @@ namespace _Project.Code.Gameplay.Spawning
             }
 
             _factories.Clear();
+        }
+
+        private static void PublishContentEvent<T>(T evt)
+        {
+            if (ServiceLocator.TryGet<IEventBus>(out var eventBus))
+            {
+                eventBus.Publish(evt);
+            }
         }
 
         private void InitializeContent(PoolableMonoBehaviour spawned, TubeSegment segment, int laneIndex)
