@@ -55,7 +55,15 @@ namespace _Project.Code.Gameplay.Battle
 
         private void Update()
         {
-            if (_config == null || _boss == null || _boss.IsDefeated) return;
+            if (_config == null || _boss == null) return;
+
+            // A defeated boss ends the cycle: no more turns, holds or damage windows.
+            if (_boss.IsDefeated)
+            {
+                _isTransitioning = false;
+                _isHolding = false;
+                return;
+            }
 
             // Without a strategy (none weighted above zero) the choice is retried each frame.
             if (_activeStrategy == null)
