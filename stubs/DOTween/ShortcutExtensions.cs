@@ -7,26 +7,20 @@ namespace DG.Tweening
     public static class ShortcutExtensions
     {
         public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration)
-            => new Tweener(target, duration, () =>
-            {
-                float from = target.color.a;
-                return t =>
-                {
-                    var color = target.color;
-                    color.a = Tween.Lerp(from, endValue, t);
-                    target.color = color;
-                };
-            });
+            => Fade(target, () => target.color, color => target.color = color, endValue, duration);
 
         public static Tweener DOFade(this Material target, float endValue, float duration)
+            => Fade(target, () => target.color, color => target.color = color, endValue, duration);
+
+        private static Tweener Fade(object target, Func<Color> get, Action<Color> set, float endValue, float duration)
             => new Tweener(target, duration, () =>
             {
-                float from = target.color.a;
+                float from = get().a;
                 return t =>
                 {
-                    var color = target.color;
+                    var color = get();
                     color.a = Tween.Lerp(from, endValue, t);
-                    target.color = color;
+                    set(color);
                 };
             });
 

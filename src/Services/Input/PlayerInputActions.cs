@@ -1,3 +1,4 @@
+// Stand-in for the class Unity generates from the input-actions asset: the Player and UI maps with their keyboard bindings.
 using System;
 using UnityEngine.InputSystem;
 
