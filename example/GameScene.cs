@@ -254,7 +254,7 @@ namespace _Project.Code.Example
             return boss;
         }
 
-        /// <summary>Lane content: the component and a box collider on the root, a visual child to tile walls with.</summary>
+        /// <summary>Lane content: the component and a box collider on the root, a palette-coloured visual child to tile walls with.</summary>
         private static GameObject Content<T>(string name, Action<T> setup = null) where T : Component
         {
             var root = GameObject.CreatePrefab(name);
@@ -264,6 +264,7 @@ namespace _Project.Code.Example
             visual.AddComponent<MeshFilter>();
             var renderer = visual.AddComponent<MeshRenderer>();
             renderer.sharedMaterial = Placeholder<Material>(name + "Material");
+            visual.AddComponent<ColorApplier>();
             var content = root.AddComponent<T>();
             if (content is EnemyContent enemy)
             {
