@@ -53,7 +53,7 @@ namespace _Project.Code.Example
             var tips = Asset<TipsConfig>("Tips").With("Tips", new List<string> { "Hold A or D to circle the tube." });
 
             new GameObject("Bootstrap").AddComponent<GameBootstrap>();
-            var camera = new GameObject("Main Camera").AddComponent<Camera>();
+            new GameObject("Main Camera").AddComponent<Camera>();
 
             Spawn<ConductorService>("ConductorService", s => s.With("_defaultConfig", Asset<ConductorConfig>("Conductor")));
             Spawn<ColorService>("ColorService", s => s.With("_defaultPalette", Asset<ColorPalette>("DefaultPalette")));
@@ -69,14 +69,14 @@ namespace _Project.Code.Example
                 .With("_dialogueScreenPrefab", Screen<DialogueScreen>("Dialogue"))
                 .With("_intermissionScreenPrefab", Screen<IntermissionScreen>("Intermission"))
                 .With("_cutsceneScreenPrefab", Screen<CutsceneScreen>("Cutscene"))
-                .With("_hudScreenPrefab", Screen<HUDScreen>("HUD")));
+                .With("_hudScreenPrefab", Screen<HUDScreen>("HUD", HudReactions)));
             Spawn<TubeService>("TubeService");
             Spawn<PlayerService>("PlayerService", s => s.With("_playerPrefab", PlayerPrefab()));
             Spawn<GameStateService>("GameStateService");
             Spawn<BattleService>("BattleService", s => s.With("_tipsConfig", tips));
             Spawn<RunService>("RunService");
 
-            BuildConfigurators(camera);
+            BuildConfigurators();
 
             var battle = Asset<Battle>("Battle")
                 .With("_tubePrefab", TubePrefab())
@@ -164,8 +164,8 @@ namespace _Project.Code.Example
             return new List<BattleStep> { warmup, enemies, lull, intermission, bossPhase };
         }
 
-        /// <summary>The four event configurators, each with a few mappings.</summary>
-        private static void BuildConfigurators(Camera camera)
+        /// <summary>The audio, VFX and gameplay event configurators, each with a few mappings (the UI one is on the HUD).</summary>
+        private static void BuildConfigurators()
         {
             var configurators = new GameObject("EventConfigurators");
             configurators.SetActive(false);
@@ -203,16 +203,6 @@ namespace _Project.Code.Example
                 new VFXEventResponse().With("EventType", GameplayEventType.ContentDestroyed).With("VFXPrefab", sparks)
             });
 
-            var overlay = configurators.AddComponent<UIDocument>();
-            overlay.visualTreeAsset = View("HUD");
-            configurators.AddComponent<UIEventConfigurator>().With("_uiDocument", overlay).With("_mappings", new List<UIEventMapping>
-            {
-                UiReaction("CoinCollectedEvent", UIReactionType.Pulse, "hp-binary"),
-                UiReaction("PlayerDamagedEvent", UIReactionType.Shake, "hp-binary"),
-                UiReaction("ComboChangedEvent", UIReactionType.Flash, "attack-and"),
-                UiReaction("NegateActivatedEvent", UIReactionType.Flash, "attack-negate")
-            });
-
             var hurt = Asset<GameplayEffectConfig>("HurtEffect")
                 .With("EffectId", "hurt").With("DurationBars", BarCount.None).With("DurationNotes", NoteValue.Half)
                 .With("TempoModifiers", new List<ChannelModifier>
@@ -226,6 +216,20 @@ namespace _Project.Code.Example
             });
 
             configurators.SetActive(true);
+        }
+
+        /// <summary>The UI event configurator sits on the HUD and reacts on its elements.</summary>
+        private static void HudReactions(HUDScreen hud)
+        {
+            hud.gameObject.AddComponent<UIEventConfigurator>()
+                .With("_uiDocument", hud.GetComponent<UIDocument>())
+                .With("_mappings", new List<UIEventMapping>
+                {
+                    UiReaction("CoinCollectedEvent", UIReactionType.Pulse, "hp-binary"),
+                    UiReaction("PlayerDamagedEvent", UIReactionType.Shake, "hp-binary"),
+                    UiReaction("ComboChangedEvent", UIReactionType.Flash, "attack-and"),
+                    UiReaction("NegateActivatedEvent", UIReactionType.Flash, "attack-negate")
+                });
         }
 
         private static PlayerController PlayerPrefab()
