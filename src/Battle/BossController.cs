@@ -323,7 +323,7 @@ namespace _Project.Code.Gameplay.Battle
 
         private void PublishBlockedEvent(EnemyState incomingType)
         {
-            var requiredType = _stateController != null
+            var requiredType = _stateController != null && _stateController.HasActiveStrategy
                 ? (_stateController.CurrentState == BossState.Zero ? EnemyState.Zero : EnemyState.One)
                 : _config.BossType;
 
