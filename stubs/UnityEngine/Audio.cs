@@ -1,4 +1,6 @@
 // Stand-in for UnityEngine's AudioClip and AudioSource: play state is recorded, nothing is heard.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
@@ -47,8 +49,11 @@ namespace UnityEngine
 
         public void Stop() => _playing = _paused = false;
 
-        /// <summary>Nothing is heard; the source's own clip and state are unchanged.</summary>
-        public void PlayOneShot(AudioClip clip) { }
+        /// <summary>Host entry: the clips played as one-shots, in order.</summary>
+        public readonly List<AudioClip> oneShots = new List<AudioClip>();
+
+        /// <summary>Recorded, not heard; the source's own clip and state are unchanged.</summary>
+        public void PlayOneShot(AudioClip clip) => oneShots.Add(clip);
 
         /// <summary>As Unity: a "One shot audio" object at the position plays the clip and is destroyed after it.</summary>
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
