@@ -34,24 +34,6 @@ namespace _Project.Code.Tests
             Assert.True(Program.Click("Continue"));
         }
 
-        public static bool Until(Func<bool> condition, float seconds = 30f)
-        {
-            for (var frames = (int)(seconds * 60); frames > 0; frames--)
-            {
-                if (condition()) return true;
-                EngineLoop.Step(Program.FrameTime);
-            }
-
-            return condition();
-        }
-
-        public static void Tap(string key)
-        {
-            InputSystem.PressKey(key);
-            EngineLoop.Step(Program.FrameTime);
-            InputSystem.ReleaseKey(key);
-        }
-
         /// <summary>The unreflected enemy in the player's lane 3..9 units ahead, if any.</summary>
         public static EnemyContent EnemyAhead()
         {
@@ -70,9 +52,9 @@ namespace _Project.Code.Tests
         /// <summary>Attacks the next enemy ahead with the key for its state, or the other.</summary>
         public static EnemyContent Attack(bool matching)
         {
-            Assert.True(Until(() => EnemyAhead() != null));
+            Assert.True(Scene.Until(() => EnemyAhead() != null));
             var enemy = EnemyAhead();
-            Tap((enemy.State == EnemyState.One) == matching ? "j" : "k");
+            Scene.Tap((enemy.State == EnemyState.One) == matching ? "j" : "k");
             return enemy;
         }
     }
@@ -96,7 +78,7 @@ namespace _Project.Code.Tests
             Assert.Equal("Lull", BattlePlay.Service.CurrentStep.name);
             Assert.Equal(5 * 8, spawned.Count);
 
-            Assert.True(BattlePlay.Until(() => BattlePlay.Service.CurrentStep.name == "Respite"));
+            Assert.True(Scene.Until(() => BattlePlay.Service.CurrentStep.name == "Respite"));
             Assert.Equal(GameStateType.Intermission, ServiceLocator.Get<IGameStateService>().CurrentStateType);
         }
     }
@@ -147,7 +129,7 @@ namespace _Project.Code.Tests
             Assert.Single(wrong);
             Assert.Equal(3, BattlePlay.Health.CurrentHealth);
             Program.Wait(0.3f);
-            BattlePlay.Tap("l");
+            Scene.Tap("l");
             Assert.Empty(bombs);
 
             var zero = BattlePlay.Attack(matching: true);
@@ -161,7 +143,7 @@ namespace _Project.Code.Tests
             Assert.Single(charge);
 
             Program.Wait(0.3f);
-            BattlePlay.Tap("l");
+            Scene.Tap("l");
             Assert.Single(bombs);
             Assert.Equal(0f, BattlePlay.Player.OrCharge);
             Assert.DoesNotContain(BattlePlay.Tube.GetActiveSegments().SelectMany(s => s.GetSpawnedContent()), c => c.activeSelf && c.GetComponent<EnemyContent>() != null);
@@ -174,16 +156,16 @@ namespace _Project.Code.Tests
             var started = Scene.Record<NegateActivatedEvent>();
             var ended = Scene.Record<NegateEndedEvent>();
 
-            BattlePlay.Tap("space");
+            Scene.Tap("space");
             Assert.Single(started);
             Program.Wait(0.6f);
             Assert.Single(ended);
             Assert.Equal(4, BattlePlay.Player.CurrentLaneIndex);
 
-            BattlePlay.Tap("space");
+            Scene.Tap("space");
             Assert.Single(started);
             Program.Wait(0.5f);
-            BattlePlay.Tap("space");
+            Scene.Tap("space");
             Program.Wait(0.6f);
             Assert.Equal(2, ended.Count);
             Assert.Equal(0, BattlePlay.Player.CurrentLaneIndex);
@@ -200,7 +182,7 @@ namespace _Project.Code.Tests
             var heals = Scene.Record<HealthPickedUpEvent>();
             var damage = Scene.Record<PlayerDamagedEvent>();
 
-            Assert.True(BattlePlay.Until(() => coins.Count + heals.Count + damage.Count == 3));
+            Assert.True(Scene.Until(() => coins.Count + heals.Count + damage.Count == 3));
             Program.Wait(0.1f);
             Assert.Equal(0, coins[0].Lane);
             Assert.Equal(DamageSource.Obstacle, damage[0].Source);
@@ -215,7 +197,7 @@ namespace _Project.Code.Tests
             BattlePlay.Service.AdvanceStep();
             var damage = Scene.Record<PlayerDamagedEvent>();
 
-            Assert.True(BattlePlay.Until(() => damage.Count == 1));
+            Assert.True(Scene.Until(() => damage.Count == 1));
             Assert.Equal(DamageSource.Enemy, damage[0].Source);
             Assert.True(BattlePlay.Health.IsInvulnerable);
             Program.Wait(1f);
@@ -232,10 +214,10 @@ namespace _Project.Code.Tests
         public void ReflectedEnemiesInEightLanesBreakTheRingAndDefeatEndsTheBattle()
         {
             BattlePlay.Begin();
-            Assert.True(BattlePlay.Until(() => ServiceLocator.Get<IGameStateService>().CurrentStateType == GameStateType.Intermission));
+            Assert.True(Scene.Until(() => ServiceLocator.Get<IGameStateService>().CurrentStateType == GameStateType.Intermission));
             Program.Wait(3f);
             Program.Click("dialogue-line");
-            Assert.True(BattlePlay.Until(() => BattlePlay.Service.CurrentStep?.name == "BossFight", 5f));
+            Assert.True(Scene.Until(() => BattlePlay.Service.CurrentStep?.name == "BossFight", 5f));
             var boss = UnityEngine.Object.FindAnyObjectByType<BossController>();
             Assert.True(boss.StateController.IsTransitioning);
             Program.Wait(0.6f);
@@ -245,7 +227,7 @@ namespace _Project.Code.Tests
             var damaged = Scene.Record<BossDamagedEvent>();
             var rings = Scene.Record<BossRingDestroyedEvent>();
             var defeated = Scene.Record<BossDefeatedEvent>();
-            Assert.True(BattlePlay.Until(() =>
+            Assert.True(Scene.Until(() =>
             {
                 if (defeated.Count > 0) return true;
                 if (BattlePlay.EnemyAhead() == null) return false;

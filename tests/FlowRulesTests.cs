@@ -121,13 +121,16 @@ namespace _Project.Code.Tests
         public void Escape_PushesPauseOnlyFromBattle_AndPopsItFromPause()
         {
             Scene.Start();
-            Flow.Press("escape");
+            Scene.Tap("escape");
+            Program.Wait(Program.FrameTime);
             Assert.Equal(GameStateType.MainMenu, Flow.State);
 
             Flow.IntoBattle();
-            Flow.Press("escape");
+            Scene.Tap("escape");
+            Program.Wait(Program.FrameTime);
             Assert.Equal(GameStateType.Pause, Flow.State);
-            Flow.Press("escape");
+            Scene.Tap("escape");
+            Program.Wait(Program.FrameTime);
 
             Assert.Equal(GameStateType.Battle, Flow.State);
             Assert.Equal(1f, Time.timeScale);

@@ -42,14 +42,6 @@ namespace _Project.Code.Tests
         public static string TipsText()
             => UIDocument.Shown.Single(d => d.gameObject.name == "BattleTipsUI").rootVisualElement.Q<Label>().text;
 
-        public static void Press(string key)
-        {
-            InputSystem.PressKey(key);
-            Program.Wait(Program.FrameTime);
-            InputSystem.ReleaseKey(key);
-            Program.Wait(Program.FrameTime);
-        }
-
         /// <summary>Menu to cutscene: each line waits out its portrait tweens, then completes and advances.</summary>
         public static void ToCutscene()
         {
@@ -319,7 +311,8 @@ namespace _Project.Code.Tests
             var music = Object.FindAnyObjectByType<AudioService>().GetComponent<AudioSource>();
             var tube = Flow.Get<ITubeService>().ActiveTube;
 
-            Flow.Press("escape");
+            Scene.Tap("escape");
+            Program.Wait(Program.FrameTime);
             var z = FrontZ();
             Program.Wait(0.5f);
 
@@ -345,7 +338,8 @@ namespace _Project.Code.Tests
         {
             Scene.Start();
             Flow.IntoBattle();
-            Flow.Press("escape");
+            Scene.Tap("escape");
+            Program.Wait(Program.FrameTime);
             Program.Click("pause-quit");
 
             Assert.Equal(GameStateType.MainMenu, Flow.State);

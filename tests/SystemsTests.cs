@@ -62,12 +62,6 @@ namespace _Project.Code.Tests
         public static float Ratio(TempoChannel channel) => Conductor.GetDeltaBeats(channel) / Conductor.DeltaBeats;
 
         public static float Vignette => Profile.TryGet<WorkbenchVignette>(out var v) ? v.intensity.value : -1f;
-
-        public static bool StepUntil(Func<bool> done, float seconds = 30f)
-        {
-            for (var frames = (int)(seconds * 60); frames > 0 && !done(); frames--) EngineLoop.Step(Program.FrameTime);
-            return done();
-        }
     }
 
     public class SystemsJobTests
@@ -141,15 +135,15 @@ namespace _Project.Code.Tests
             var damage = Scene.Record<PlayerDamagedEvent>();
             var overlay = Object.FindAnyObjectByType<UIEventConfigurator>().GetComponent<UIDocument>().rootVisualElement.Q("hp-binary");
 
-            Assert.True(Sys.StepUntil(() => spawned.Count > 0));
+            Assert.True(Scene.Until(() => spawned.Count > 0));
             Assert.Contains(Object.FindObjectsByType<ParticleSystem>(FindObjectsSortMode.None), p => p.transform.position == spawned[0].Position);
-            Assert.True(Sys.StepUntil(() => coins.Count > 0));
+            Assert.True(Scene.Until(() => coins.Count > 0));
             Assert.Contains(Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None),
                 s => s.gameObject.name == "One shot audio" && s.clip.name == "coin" && s.transform.position == coins[0].Position);
             Program.Wait(0.1f);
             Assert.True(overlay.style.scale.value.value.x > 1f);
 
-            Assert.True(Sys.StepUntil(() => damage.Count > 0));
+            Assert.True(Scene.Until(() => damage.Count > 0));
             EngineLoop.Step(Program.FrameTime);
             Assert.Equal(0.5f, Sys.Ratio(TempoChannel.Spawning), 3);
             Assert.True(Sys.Profile.TryGet<WorkbenchChromaticAberration>(out _));
