@@ -38,8 +38,6 @@ namespace _Project.Code.Gameplay.Audio
         /// </summary>
         public void ApplyConfig(AudioConfig config)
         {
-            if (config == null) return;
-
             _config = config;
             _musicSource.Stop();
             _musicSource.clip = config.Music;
@@ -71,8 +69,6 @@ namespace _Project.Code.Gameplay.Audio
 
         public void PlaySfxAtPosition(AudioClip clip, Vector3 position)
         {
-            if (clip == null) return;
-
             AudioSource.PlayClipAtPoint(clip, position);
             Debug.Log($"[AudioService] Sfx: {clip.name} at {position}");
         }

@@ -95,24 +95,24 @@ namespace DG.Tweening
                 return t => target.rotation = t == 1f ? endValue : Slerp(from, endValue, t);
             });
 
-        /// <summary>Shakes the local position through random offsets that shrink to nothing (fadeOut), ending at the start.</summary>
+        /// <summary>Shakes the local position by a wobble that dies away (fadeOut), ending at the start.</summary>
         public static Tweener DOShakePosition(this Transform target, float duration, float strength, int vibrato,
             float randomness, bool snapping, bool fadeOut, ShakeRandomnessMode randomnessMode)
             => new Tweener(target, duration, () =>
             {
                 Vector3 from = target.localPosition;
-                var offsets = ShakeOffsets(duration, strength, vibrato, fadeOut);
-                return t => target.localPosition = from + ShakeAt(offsets, t);
+                var wobble = Wobble(duration, strength, vibrato, fadeOut);
+                return t => target.localPosition = from + wobble(t);
             }).SetEase(Ease.Linear);
 
-        /// <summary>Shakes the local rotation by random Euler offsets (degrees) that shrink to nothing, ending at the start.</summary>
+        /// <summary>Shakes the local rotation by a wobble of Euler angles (degrees) that dies away, ending at the start.</summary>
         public static Tweener DOShakeRotation(this Transform target, float duration, float strength, int vibrato,
             float randomness, bool fadeOut, ShakeRandomnessMode randomnessMode)
             => new Tweener(target, duration, () =>
             {
                 Quaternion from = target.localRotation;
-                var offsets = ShakeOffsets(duration, strength, vibrato, fadeOut);
-                return t => target.localRotation = from * Quaternion.Euler(ShakeAt(offsets, t));
+                var wobble = Wobble(duration, strength, vibrato, fadeOut);
+                return t => target.localRotation = from * Quaternion.Euler(wobble(t));
             }).SetEase(Ease.Linear);
 
         public static int DOKill(this Transform target)
@@ -124,26 +124,20 @@ namespace DG.Tweening
         public static int DOKill(this Material target)
             => DOTween.KillTarget(target);
 
-        // vibrato shakes per second, each in a random direction; the last point is back at zero.
-        private static Vector3[] ShakeOffsets(float duration, float strength, int vibrato, bool fadeOut)
+        // Each axis swings vibrato times a second, from a phase of its own, as far as strength
+        // (shrinking to nothing over the shake with fadeOut); at the end every axis is at rest.
+        private static Func<float, Vector3> Wobble(float duration, float strength, int vibrato, bool fadeOut)
         {
-            int count = Math.Max(2, (int)(vibrato * duration));
-            var offsets = new Vector3[count + 1];
-            for (int i = 1; i < count; i++)
+            float fullTurn = 2f * (float)Math.PI;
+            float totalAngle = fullTurn * vibrato * duration;
+            var phase = new Vector3(UnityEngine.Random.Range(0f, fullTurn), UnityEngine.Random.Range(0f, fullTurn), UnityEngine.Random.Range(0f, fullTurn));
+            return t =>
             {
-                var direction = new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f));
-                float length = (float)Math.Sqrt(direction.x * direction.x + direction.y * direction.y + direction.z * direction.z);
-                float size = fadeOut ? strength * (count - i) / count : strength;
-                offsets[i] = length > 0f ? direction * (size / length) : Vector3.zero;
-            }
-            return offsets;
-        }
-
-        private static Vector3 ShakeAt(Vector3[] offsets, float t)
-        {
-            float position = t * (offsets.Length - 1);
-            int i = Math.Min((int)position, offsets.Length - 2);
-            return offsets[i] + (offsets[i + 1] - offsets[i]) * (position - i);
+                if (t >= 1f) return Vector3.zero;
+                float angle = totalAngle * t;
+                float size = fadeOut ? strength * (1f - t) : strength;
+                return new Vector3((float)Math.Sin(angle + phase.x), (float)Math.Sin(angle + phase.y), (float)Math.Sin(angle + phase.z)) * size;
+            };
         }
 
         private static Quaternion Slerp(Quaternion a, Quaternion b, float t)

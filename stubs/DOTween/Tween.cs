@@ -7,7 +7,7 @@ namespace DG.Tweening
 {
     public delegate T DOGetter<out T>();
 
-    public delegate void DOSetter<in T>(T pNewValue);
+    public delegate void DOSetter<in T>(T value);
 
     public enum Ease { Linear, InQuad, OutQuad, InBack }
 
@@ -36,13 +36,8 @@ namespace DG.Tweening
 
         internal float Span => Delay + Duration;
 
-        /// <summary>Stops the tween; with complete, it first jumps to its end and runs OnComplete.</summary>
-        public void Kill(bool complete = false)
-        {
-            if (Killed) return;
-            if (complete && !Completed) Goto(Span);
-            Killed = true;
-        }
+        /// <summary>Stops the tween where it is; the game never asks it to complete first.</summary>
+        public void Kill(bool complete = false) => Killed = true;
 
         /// <summary>Moves to this time since the tween was made (delay included).</summary>
         internal void Goto(double time)

@@ -15,13 +15,11 @@ namespace UnityEngine.InputSystem
         private bool _isComposite;
         private bool _inProgress;
 
-        public InputAction(string name = null, string binding = null)
+        internal InputAction(string binding)
         {
-            this.name = name;
             if (binding != null) AddBinding(binding);
         }
 
-        public string name { get; }
         public bool enabled { get; private set; }
 
         public event Action<CallbackContext> performed;
@@ -119,13 +117,7 @@ namespace UnityEngine.InputSystem
             /// <summary>Binds a part: "Left" gives x = -1, "Right" x = +1.</summary>
             public CompositeSyntax With(string part, string path)
             {
-                float direction = part switch
-                {
-                    "Left" => -1f,
-                    "Right" => 1f,
-                    _ => throw new ArgumentException($"Composite part '{part}' is not stood in.")
-                };
-                _action._bindings.Add((InputSystem.ControlName(path), direction));
+                _action._bindings.Add((InputSystem.ControlName(path), part == "Left" ? -1f : 1f));
                 return this;
             }
         }

@@ -1,4 +1,4 @@
-// Stand-in for the Input System's InputActionMap: a named set of actions enabled and disabled together.
+// Stand-in for the Input System's InputActionMap: a set of actions enabled and disabled together.
 using System.Collections.Generic;
 
 namespace UnityEngine.InputSystem
@@ -7,16 +7,15 @@ namespace UnityEngine.InputSystem
     {
         private readonly List<InputAction> _actions = new List<InputAction>();
 
-        public InputActionMap(string name = null)
+        /// <summary>The name is not kept: nothing reads it.</summary>
+        public InputActionMap(string name)
         {
-            this.name = name;
         }
 
-        public string name { get; }
-
+        /// <summary>The name is not kept: nothing reads it.</summary>
         public InputAction AddAction(string name, string binding = null)
         {
-            var action = new InputAction(name, binding);
+            var action = new InputAction(binding);
             _actions.Add(action);
             return action;
         }

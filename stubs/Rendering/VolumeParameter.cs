@@ -1,4 +1,4 @@
-// Stand-in for URP's volume parameters: a value and whether it overrides the lower-priority volumes.
+// Stand-in for URP's volume parameters: a value that the effects override.
 using System;
 
 namespace UnityEngine.Rendering
@@ -7,13 +7,7 @@ namespace UnityEngine.Rendering
     {
         private T _value;
 
-        public VolumeParameter(T value, bool overrideState = false)
-        {
-            _value = value;
-            this.overrideState = overrideState;
-        }
-
-        public bool overrideState { get; set; }
+        public VolumeParameter(T value) => _value = value;
 
         public virtual T value
         {
@@ -21,41 +15,23 @@ namespace UnityEngine.Rendering
             set => _value = value;
         }
 
-        /// <summary>Sets the value and marks it as overriding.</summary>
-        public void Override(T x)
-        {
-            overrideState = true;
-            value = x;
-        }
+        /// <summary>Sets the value.</summary>
+        public void Override(T x) => value = x;
     }
 
     public class BoolParameter : VolumeParameter<bool>
     {
-        public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState) { }
+        public BoolParameter(bool value) : base(value) { }
     }
 
     public class FloatParameter : VolumeParameter<float>
     {
-        public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { }
+        public FloatParameter(float value = 0f) : base(value) { }
     }
 
-    /// <summary>A float kept within [min, max].</summary>
+    /// <summary>Named by EffectsService's clamped overload; no volume component here has one.</summary>
     public class ClampedFloatParameter : FloatParameter
     {
-        public readonly float min;
-        public readonly float max;
-
-        public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState)
-        {
-            this.min = min;
-            this.max = max;
-        }
-
-        public override float value
-        {
-            get => base.value;
-            set => base.value = Math.Clamp(value, min, max);
-        }
     }
 
     /// <summary>An int kept within [min, max].</summary>
@@ -64,7 +40,7 @@ namespace UnityEngine.Rendering
         public readonly int min;
         public readonly int max;
 
-        public ClampedIntParameter(int value, int min, int max, bool overrideState = false) : base(value, overrideState)
+        public ClampedIntParameter(int value, int min, int max) : base(value)
         {
             this.min = min;
             this.max = max;
@@ -79,6 +55,6 @@ namespace UnityEngine.Rendering
 
     public class ColorParameter : VolumeParameter<Color>
     {
-        public ColorParameter(Color value, bool overrideState = false) : base(value, overrideState) { }
+        public ColorParameter(Color value) : base(value) { }
     }
 }

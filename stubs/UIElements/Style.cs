@@ -1,7 +1,7 @@
 // Stand-in for UI Toolkit's inline style, resolved style and style value types, plus UnityEngine.TextAnchor.
 namespace UnityEngine.UIElements
 {
-    /// <summary>An element's inline style: the properties the game writes. Unset ones have keyword Null.</summary>
+    /// <summary>An element's inline style: the properties the game writes.</summary>
     public sealed class InlineStyle
     {
         public StyleEnum<DisplayStyle> display;
@@ -32,8 +32,8 @@ namespace UnityEngine.UIElements
         public float top => _style.top.value.value;
     }
 
-    /// <summary>Null: not set inline (the default); Undefined: a value is set; None: explicitly nothing.</summary>
-    public enum StyleKeyword { Null, Undefined, None }
+    /// <summary>None: explicitly nothing.</summary>
+    public enum StyleKeyword { None }
 
     public enum DisplayStyle { Flex, None }
 
@@ -43,44 +43,38 @@ namespace UnityEngine.UIElements
 
     public enum WhiteSpace { Normal }
 
-    public enum LengthUnit { Pixel, Percent }
-
     public struct StyleFloat
     {
         public float value;
-        public StyleKeyword keyword;
 
-        public static implicit operator StyleFloat(float v) => new StyleFloat { value = v, keyword = StyleKeyword.Undefined };
+        public static implicit operator StyleFloat(float v) => new StyleFloat { value = v };
     }
 
     public struct StyleColor
     {
         public Color value;
-        public StyleKeyword keyword;
 
-        public static implicit operator StyleColor(Color v) => new StyleColor { value = v, keyword = StyleKeyword.Undefined };
+        public static implicit operator StyleColor(Color v) => new StyleColor { value = v };
     }
 
     public struct StyleEnum<T> where T : struct
     {
         public T value;
-        public StyleKeyword keyword;
 
-        public static implicit operator StyleEnum<T>(T v) => new StyleEnum<T> { value = v, keyword = StyleKeyword.Undefined };
+        public static implicit operator StyleEnum<T>(T v) => new StyleEnum<T> { value = v };
     }
 
     public struct Length
     {
         public float value;
-        public LengthUnit unit;
 
-        public Length(float value, LengthUnit unit = LengthUnit.Pixel)
+        public Length(float value)
         {
             this.value = value;
-            this.unit = unit;
         }
 
-        public static Length Percent(float value) => new Length(value, LengthUnit.Percent);
+        /// <summary>The unit is not kept: nothing here lays elements out.</summary>
+        public static Length Percent(float value) => new Length(value);
 
         public static implicit operator Length(float v) => new Length(v);
     }
@@ -88,9 +82,8 @@ namespace UnityEngine.UIElements
     public struct StyleLength
     {
         public Length value;
-        public StyleKeyword keyword;
 
-        public static implicit operator StyleLength(float v) => new StyleLength { value = v, keyword = StyleKeyword.Undefined };
+        public static implicit operator StyleLength(float v) => new StyleLength { value = v };
     }
 
     public struct Background
@@ -101,15 +94,14 @@ namespace UnityEngine.UIElements
     public struct StyleBackground
     {
         public Background value;
-        public StyleKeyword keyword;
 
         public StyleBackground(Sprite sprite)
         {
             value = new Background { sprite = sprite };
-            keyword = StyleKeyword.Undefined;
         }
 
-        public static implicit operator StyleBackground(StyleKeyword k) => new StyleBackground { keyword = k };
+        /// <summary>StyleKeyword.None: no image.</summary>
+        public static implicit operator StyleBackground(StyleKeyword k) => new StyleBackground();
     }
 
     public struct Translate
@@ -126,12 +118,10 @@ namespace UnityEngine.UIElements
     public struct StyleTranslate
     {
         public Translate value;
-        public StyleKeyword keyword;
 
         public StyleTranslate(Translate v)
         {
             value = v;
-            keyword = StyleKeyword.Undefined;
         }
     }
 
@@ -153,12 +143,10 @@ namespace UnityEngine.UIElements
     public struct StyleScale
     {
         public Scale value;
-        public StyleKeyword keyword;
 
         public StyleScale(Scale v)
         {
             value = v;
-            keyword = StyleKeyword.Undefined;
         }
 
         public static implicit operator StyleScale(Scale v) => new StyleScale(v);

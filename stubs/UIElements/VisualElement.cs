@@ -1,4 +1,4 @@
-// Stand-in for UI Toolkit's VisualElement, Label and Button: named elements in a tree with inline style, classes, bubbling callbacks, focus and a schedule.
+// Stand-in for UI Toolkit's VisualElement, Label and Button: named elements in a tree with inline style, bubbling callbacks, focus and a schedule.
 using System;
 using System.Collections.Generic;
 
@@ -8,7 +8,6 @@ namespace UnityEngine.UIElements
     {
         private readonly List<VisualElement> _children = new List<VisualElement>();
         private readonly List<(Type type, Delegate key, Action<EventBase> call)> _callbacks = new List<(Type, Delegate, Action<EventBase>)>();
-        private readonly HashSet<string> _classes = new HashSet<string>();
 
         /// <summary>Set on a document's root while the document is enabled (attached to the panel).</summary>
         internal bool isPanelRoot;
@@ -55,9 +54,9 @@ namespace UnityEngine.UIElements
             return null;
         }
 
-        public void AddToClassList(string className) => _classes.Add(className);
-        public void RemoveFromClassList(string className) => _classes.Remove(className);
-        public bool ClassListContains(string className) => _classes.Contains(className);
+        // No stylesheets here, so a class changes nothing.
+        public void AddToClassList(string className) { }
+        public void RemoveFromClassList(string className) { }
 
         /// <summary>Registering the same callback twice keeps one registration.</summary>
         public void RegisterCallback<TEventType>(EventCallback<TEventType> callback) where TEventType : EventBase<TEventType>, new()

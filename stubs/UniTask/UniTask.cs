@@ -78,7 +78,6 @@ namespace Cysharp.Threading.Tasks
     }
 
     /// <summary>A promise of a value.</summary>
-    [AsyncMethodBuilder(typeof(AsyncUniTaskMethodBuilder<>))]
     public class UniTask<T> : UniTask
     {
         internal T Result;
@@ -109,13 +108,6 @@ namespace Cysharp.Threading.Tasks
         }
     }
 
-    public class UniTaskCompletionSource
-    {
-        public UniTask Task { get; } = new UniTask();
-        public bool TrySetResult() => Task.TryComplete(null);
-        public bool TrySetException(Exception exception) => Task.TryComplete(ExceptionDispatchInfo.Capture(exception));
-    }
-
     public class UniTaskCompletionSource<T>
     {
         public UniTask<T> Task { get; } = new UniTask<T>();
@@ -126,8 +118,6 @@ namespace Cysharp.Threading.Tasks
             Task.Result = result;
             return Task.TryComplete(null);
         }
-
-        public bool TrySetException(Exception exception) => Task.TryComplete(ExceptionDispatchInfo.Capture(exception));
     }
 
     /// <summary>Polls the pending waits once per frame in EngineLoop.FrameWork; Reset drops them.</summary>
@@ -198,24 +188,6 @@ namespace Cysharp.Threading.Tasks
         public UniTask Task { get; } = new UniTask();
         public void SetResult() => Task.TryComplete(null);
         public void SetException(Exception exception) => Task.TryComplete(ExceptionDispatchInfo.Capture(exception));
-    }
-
-    public sealed class AsyncUniTaskMethodBuilder<T>
-    {
-        private readonly Resumer _resumer = new Resumer();
-        public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine => stateMachine.MoveNext();
-        public void SetStateMachine(IAsyncStateMachine stateMachine) { }
-        public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
-            where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
-            => awaiter.OnCompleted(_resumer.For(ref stateMachine));
-        public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
-            where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
-            => awaiter.UnsafeOnCompleted(_resumer.For(ref stateMachine));
-        private readonly UniTaskCompletionSource<T> _source = new UniTaskCompletionSource<T>();
-        public static AsyncUniTaskMethodBuilder<T> Create() => new AsyncUniTaskMethodBuilder<T>();
-        public UniTask<T> Task => _source.Task;
-        public void SetResult(T result) => _source.TrySetResult(result);
-        public void SetException(Exception exception) => _source.TrySetException(exception);
     }
 
     public sealed class AsyncUniTaskVoidMethodBuilder

@@ -17,7 +17,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public float volume = 1f;
         public bool playOnAwake = true;
 
         private bool _playing, _paused;
@@ -55,7 +54,7 @@ namespace UnityEngine
         /// <summary>Recorded, not heard; the source's own clip and state are unchanged.</summary>
         public void PlayOneShot(AudioClip clip) => oneShots.Add(clip);
 
-        /// <summary>As Unity: a "One shot audio" object at the position plays the clip and is destroyed after it.</summary>
+        /// <summary>A new object at the position plays the clip and goes once the clip's length has passed.</summary>
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
         {
             var go = new GameObject("One shot audio");
@@ -63,7 +62,7 @@ namespace UnityEngine
             var source = go.AddComponent<AudioSource>();
             source.clip = clip;
             source.Play();
-            Destroy(go, clip.length * (Time.timeScale < 0.01f ? 0.01f : Time.timeScale));
+            Destroy(go, clip.length);
         }
     }
 }

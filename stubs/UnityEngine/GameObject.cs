@@ -12,8 +12,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object") { }
-
         /// <summary>A new object is a root of the scene.</summary>
         public GameObject(string name)
         {
@@ -141,18 +139,6 @@ namespace UnityEngine
     {
         internal bool _enabled = true;
 
-        /// <summary>Toggling it on a live object calls OnEnable / OnDisable.</summary>
-        public bool enabled
-        {
-            get => _enabled;
-            set
-            {
-                if (_enabled == value) return;
-                _enabled = value;
-                if (!_awoken || _destroyed || !_gameObject.IsLive) return;
-                if (value) Scene.Wake(this);
-                else Scene.Disable(this);
-            }
-        }
+        public bool enabled => _enabled;
     }
 }

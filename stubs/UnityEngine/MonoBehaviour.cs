@@ -12,7 +12,7 @@ namespace UnityEngine
         {
             if (!gameObject.activeInHierarchy)
             {
-                Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
+                Debug.LogError($"{name}: no coroutine runs on an inactive object.");
                 return null;
             }
             var coroutine = new Coroutine(this, routine);
@@ -24,12 +24,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null) routine.Done = true;
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (var coroutine in Scene.Coroutines)
-                if (coroutine.Owner == this) coroutine.Done = true;
         }
 
         /// <summary>Calls the named method (any access) after time seconds of scaled time.</summary>

@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -57,17 +57,12 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => Clone(original, null, true, position, rotation);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => Clone(original, parent, true, position, rotation);
-
         // Copies the original's whole GameObject hierarchy: new objects and component instances (their
         // field initializers run), then the serialized fields, with references into the hierarchy
         // pointed at the copies. The copy comes alive (Awake, OnEnable) before this returns.
         private static T Clone<T>(T original, Transform parent, bool setPose, Vector3 position, Quaternion rotation) where T : Object
         {
-            if (Dead(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            var source = original as GameObject ?? (original as Component)?.gameObject
-                ?? throw new NotSupportedException("Only GameObjects and components can be instantiated here.");
+            var source = original as GameObject ?? ((Component)(Object)original).gameObject;
             var map = new Dictionary<Object, Object>();
             var copy = CopyHierarchy(source, map);
             copy.name = source.name + "(Clone)";

@@ -14,7 +14,6 @@ namespace UnityEngine
             extents = size * 0.5f;
         }
 
-        public Vector3 size => extents * 2f;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
 
@@ -59,7 +58,6 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
 
         internal override Bounds WorldBounds()
@@ -68,7 +66,7 @@ namespace UnityEngine
             for (int i = 0; i < 8; i++)
             {
                 var sign = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
-                corners[i] = transform.TransformPoint(center + Vector3.Scale(size, sign));
+                corners[i] = transform.TransformPoint(Vector3.Scale(size, sign));
             }
             return Bounds.Around(corners);
         }
@@ -87,13 +85,11 @@ namespace UnityEngine
         public Vector3 center;
         public float radius = 0.5f;
         public float height = 2f;
-        /// <summary>The axis along its height: 0 X, 1 Y, 2 Z.</summary>
-        public int direction = 1;
 
+        /// <summary>Upright along its local Y axis.</summary>
         internal override Bounds WorldBounds()
         {
-            var axis = direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up;
-            var half = axis * Math.Max(0f, height * 0.5f - radius);
+            var half = Vector3.up * Math.Max(0f, height * 0.5f - radius);
             Bounds a = Sphere(center + half, radius), b = Sphere(center - half, radius);
             return Bounds.Around(a.min, a.max, b.min, b.max);
         }

@@ -36,20 +36,18 @@ namespace UnityEngine
         private static readonly int ColorId = Shader.PropertyToID("_Color");
         private readonly Dictionary<int, Color> _colors = new Dictionary<int, Color>();
         private readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
-        private readonly HashSet<string> _keywords = new HashSet<string>();
 
         public Shader shader { get; set; }
 
         public Material(Shader shader) => this.shader = shader;
 
-        /// <summary>A copy of the source's shader, values and keywords.</summary>
+        /// <summary>A copy of the source's shader and values.</summary>
         public Material(Material source)
         {
             shader = source.shader;
             name = source.name;
             _colors = new Dictionary<int, Color>(source._colors);
             _floats = new Dictionary<int, float>(source._floats);
-            _keywords = new HashSet<string>(source._keywords);
         }
 
         /// <summary>The "_Color" property.</summary>
@@ -57,20 +55,14 @@ namespace UnityEngine
 
         /// <summary>Whether the shader declares the property; values can be set either way.</summary>
         public bool HasProperty(int nameID) => shader != null && shader.Properties.Contains(nameID);
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
 
         public Color GetColor(int nameID) => _colors.TryGetValue(nameID, out var c) ? c : default;
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public void SetColor(int nameID, Color value) => _colors[nameID] = value;
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public float GetFloat(int nameID) => _floats.TryGetValue(nameID, out var f) ? f : 0f;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public void SetFloat(int nameID, float value) => _floats[nameID] = value;
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
 
-        public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
+        /// <summary>Nothing is drawn, so a keyword changes nothing.</summary>
+        public void EnableKeyword(string keyword) { }
     }
 
     /// <summary>Per-renderer property overrides.</summary>
@@ -84,7 +76,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         [SerializeField] private Material[] _materials = new Material[0];
         private readonly HashSet<Material> _instances = new HashSet<Material>();
         private readonly Dictionary<int, Dictionary<int, Color>> _blocks = new Dictionary<int, Dictionary<int, Color>>();
@@ -188,12 +179,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>All submeshes' triangles in order; setting makes one submesh.</summary>
-        public int[] triangles
-        {
-            get => _submeshes.SelectMany(t => t).ToArray();
-            set => _submeshes = new List<int[]> { (int[])value.Clone() };
-        }
+        /// <summary>All submeshes' triangles in order.</summary>
+        public int[] triangles => _submeshes.SelectMany(t => t).ToArray();
 
         public void SetTriangles(int[] triangles, int submesh) => _submeshes[submesh] = (int[])triangles.Clone();
         public int[] GetTriangles(int submesh) => (int[])_submeshes[submesh].Clone();
@@ -226,8 +213,6 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        private readonly HashSet<int> _triggers = new HashSet<int>();
-
         /// <summary>A stable hash of the name (FNV-1a).</summary>
         public static int StringToHash(string name)
         {
@@ -239,8 +224,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Recorded; nothing animates.</summary>
-        public void SetTrigger(int id) => _triggers.Add(id);
+        /// <summary>Nothing animates.</summary>
+        public void SetTrigger(int id) { }
     }
 
     public class ParticleSystem : Component

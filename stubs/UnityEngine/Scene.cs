@@ -192,15 +192,6 @@ namespace UnityEngine
                     MarkDestroyed(go);
                     go.transform._parent?._children.Remove(go.transform);
                     break;
-                case Transform _:
-                    Debug.LogError("Destroying the transform component is not permitted; destroy its GameObject.");
-                    break;
-                case Component c:
-                    Disable(c);
-                    if (c._awoken) Send(c, "OnDestroy");
-                    c._gameObject._components.Remove(c);
-                    MarkDestroyed(c);
-                    break;
                 default:
                     if (obj is ScriptableObject)
                     {

@@ -9,7 +9,6 @@ namespace UnityEngine
         private static double _time, _unscaledTime;
 
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float time => (float)_time;
         public static float unscaledTime => (float)_unscaledTime;
         public static float timeScale { get; set; } = 1f;
@@ -19,7 +18,6 @@ namespace UnityEngine
 
         internal static void Advance(float unscaled)
         {
-            unscaledDeltaTime = unscaled;
             deltaTime = unscaled * timeScale;
             _unscaledTime += unscaled;
             _time += deltaTime;
@@ -28,7 +26,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             _time = _unscaledTime = 0d;
-            deltaTime = unscaledDeltaTime = 0f;
+            deltaTime = 0f;
             timeScale = 1f;
         }
     }

@@ -31,35 +31,22 @@ namespace UnityEngine
 
         public Vector3 up => rotation * Vector3.up;
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value);
-        }
 
         public int childCount => _children.Count;
 
         public Transform GetChild(int index) => _children[index];
 
-        /// <summary>Keeps the world pose.</summary>
-        public void SetParent(Transform parent) => SetParent(parent, true);
-
-        /// <summary>Moving under an inactive parent (or out of one) disables (or enables) the object.</summary>
-        public void SetParent(Transform parent, bool worldPositionStays)
+        /// <summary>Keeps the world pose. Moving under an inactive parent (or out of one) disables (or enables) the object.</summary>
+        public void SetParent(Transform parent)
         {
             var go = gameObject;
             bool wasLive = go.IsLive;
             Vector3 worldPosition = position, worldScale = lossyScale;
             Quaternion worldRotation = rotation;
             Attach(parent);
-            if (worldPositionStays)
-            {
-                position = worldPosition;
-                rotation = worldRotation;
-                _localScale = parent == null ? worldScale : Vector3.Divide(worldScale, parent.lossyScale);
-            }
+            position = worldPosition;
+            rotation = worldRotation;
+            _localScale = parent == null ? worldScale : Vector3.Divide(worldScale, parent.lossyScale);
             if (!wasLive && go.IsLive) Scene.Activate(go);
             else if (wasLive && !go.IsLive) Scene.Deactivate(go);
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace _Project.Code.Core.StateMachine
 {
@@ -31,13 +30,8 @@ namespace _Project.Code.Core.StateMachine
 
         public void TransitionTo<T>() where T : TState
         {
-            if (!_states.TryGetValue(typeof(T), out var next))
-            {
-                Debug.LogError($"[FiniteStateMachine] State not registered: {typeof(T).Name}");
-                return;
-            }
-
-            CurrentState?.Exit();
+            var next = _states[typeof(T)];
+            CurrentState.Exit();
             // Set before Enter, so a transition started inside Enter exits this state.
             CurrentState = next;
             CurrentState.Enter();
@@ -50,12 +44,12 @@ namespace _Project.Code.Core.StateMachine
 
         public void Update()
         {
-            CurrentState?.Update();
+            CurrentState.Update();
         }
 
         public void FixedUpdate()
         {
-            CurrentState?.FixedUpdate();
+            CurrentState.FixedUpdate();
         }
     }
 }
