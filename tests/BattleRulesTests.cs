@@ -86,13 +86,16 @@ namespace _Project.Code.Tests
         }
 
         [Fact]
-        public void CooldownCountsFinishedPatternBarsAndMaxPlaysRetiresTheSegment()
+        public void CooldownCountsFinishedPatternBarsAndEmptyBarsAndMaxPlaysRetiresTheSegment()
         {
             var service = Start(Phase(
                 Segment(Pattern("A", "", ""), weight: 10f, maxPlays: 2, cooldown: 3),
                 Segment(Pattern("b", ""), weight: 0.1f)));
 
             Assert.Equal("AAbAAbbb", service.Bars(8));
+
+            var waiting = Start(Phase(Segment(Pattern("A", ""), cooldown: 3)));
+            Assert.Equal("A--A--A", waiting.Bars(7));
         }
 
         [Fact]
@@ -143,6 +146,22 @@ namespace _Project.Code.Tests
             service.RetryFromCheckpoint();
             Assert.Same(b, service.CurrentStep);
             Assert.Equal("BC", service.Bars(2));
+        }
+
+        [Fact]
+        public void RetryAndANewBattleCountThePhasesPatternsFromZero()
+        {
+            var service = Start(
+                Phase(Segment(Pattern("A", ""))).With("EndCondition", new BattleWhen(c => c.PatternsSpawnedInPhase >= 3)),
+                Phase(Segment(Pattern("B", ""))));
+            var battle = service.CurrentBattle;
+
+            Assert.Equal("AA", service.Bars(2));
+            service.RetryFromCheckpoint();
+            Assert.Equal("AAAB", service.Bars(4));
+            service.StopBattle();
+            service.StartBattle(battle);
+            Assert.Equal("AAAB", service.Bars(4));
         }
     }
 
@@ -239,6 +258,20 @@ namespace _Project.Code.Tests
             Program.Wait(2f);
             Assert.True(boss.StateController.IsTransitioning);
             Assert.False(boss.StateController.CanTakeDamage);
+        }
+
+        [Fact]
+        public void AfterADisableAndEnableTheRingStillLightsTheVulnerableLaneOfTheHold()
+        {
+            var strategy = ScriptableObject.CreateInstance<BossStrategy>().With("TargetState", BossState.Zero)
+                .With("TransitionDuration", NoteValue.Quarter).With("HoldDuration", BarCount.One).With("VulnerableLane", 3);
+            var boss = Boss(EnemyState.Zero, strategy: strategy);
+            boss.gameObject.SetActive(false);
+            boss.gameObject.SetActive(true);
+            Program.Wait(0.6f);
+
+            var ring = boss.transform.GetChild(0);
+            Assert.NotEqual(ring.GetChild(2).GetComponent<SpriteRenderer>().color, ring.GetChild(3).GetComponent<SpriteRenderer>().color);
         }
 
         [Fact]

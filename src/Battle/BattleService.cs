@@ -149,6 +149,7 @@ namespace _Project.Code.Gameplay.Battle
             // The context is refreshed before the tips screen so that it already holds the
             // starting values while the battle is paused.
             ResetSegmentTracking();
+            _context.PatternsSpawnedInPhase = 0;
             UpdateContext();
             UpdateCheckpoint();
 
@@ -335,6 +336,7 @@ namespace _Project.Code.Gameplay.Battle
             }
 
             ResetSegmentTracking();
+            _context.PatternsSpawnedInPhase = 0;
             UpdateContext();
 
             // Reset the tube while inactive
@@ -635,6 +637,9 @@ namespace _Project.Code.Gameplay.Battle
 
             if (eligible.Count == 0)
             {
+                // The bar passes empty, so it still counts toward the cooldowns; else a phase
+                // whose segments all wait would never spawn again.
+                TickCooldowns(1);
                 return null;
             }
 
@@ -696,7 +701,8 @@ namespace _Project.Code.Gameplay.Battle
             if (segment.CooldownBars > 0)
             {
                 // The cooldown starts when the segment is selected, but it only decreases once a
-                // pattern finishes, so the segment's own length also uses up its cooldown.
+                // pattern finishes or a bar passes empty, so the segment's own length also uses
+                // up its cooldown.
                 _cooldowns[segment] = segment.CooldownBars;
             }
 

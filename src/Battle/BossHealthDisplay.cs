@@ -107,6 +107,9 @@ namespace _Project.Code.Gameplay.Battle
                 // Initialize current vulnerable lane from state controller
                 _currentVulnerableLane = _stateController.VulnerableLane;
             }
+
+            // OnEnable ran before this, so its refresh found nothing to colour.
+            UpdateAllRingColors();
         }
 
         /// <summary>
@@ -122,14 +125,22 @@ namespace _Project.Code.Gameplay.Battle
                 _bossController.OnRingDestroyed += HandleRingDestroyed;
             }
 
+            // State events are added here again after a disable; before Initialize there is no
+            // state controller yet.
+            if (_stateController != null)
+            {
+                _stateController.OnHoldStarted += HandleHoldStarted;
+                _stateController.OnTransitionStarted += HandleTransitionStarted;
+                _stateController.OnLaneChanged += HandleLaneChanged;
+            }
+
             // Refresh all rings
             if (_isInitialized)
                 UpdateAllRingColors();
         }
 
         /// <summary>
-        /// Unsubscribes state events that were added in Initialize. After a disable and enable they
-        /// are not added back, so state changes stop refreshing colours.
+        /// Unsubscribes state events that were added in Initialize or OnEnable.
         /// </summary>
         private void OnDisable()
         {
@@ -340,10 +351,10 @@ namespace _Project.Code.Gameplay.Battle
                 // How many alive rings are between this one and center
                 int aliveInner = i - destroyedBefore;
                 float targetZ = aliveInner * RingSpacing;
-                // Scale ratio between the target slot and the ring's own slot. For ring 3 moving
-                // into slot 2: (1 + 0.3) / (1 + 0.45) ≈ 0.897. This uses 1 rather than the real
-                // base radius, so it only approximates the new radius.
-                float targetScale = (1f + aliveInner * RingRadiusStep) / (1f + otherRing.RingIndex * RingRadiusStep);
+                // Scale ratio between the target slot's radius and the ring's own radius, both
+                // measured from the boss tube radius that GenerateAllRings uses.
+                float bossTubeRadius = _tubeRadius * Mathf.Cos(Mathf.PI / SegmentCount) * _config.HealthDisplayRatio;
+                float targetScale = (bossTubeRadius + aliveInner * RingRadiusStep) / (bossTubeRadius + otherRing.RingIndex * RingRadiusStep);
 
                 otherRing.Container.transform
                     .DOLocalMoveZ(targetZ, RingShiftDuration)
