@@ -135,7 +135,7 @@ namespace _Project.Code.Tests
         }
 
         [Fact]
-        public void SharedVolumeComponent_StaysWhileAnotherEffectUsesIt_AndGoesWithTheLast()
+        public void SharedVolumeComponent_StaysWhileAnotherEffectUsesIt_KeepsTheLaterValue_AndGoesWithTheLast()
         {
             Scene.Start();
             var effects = Sys.Effects;
@@ -154,6 +154,17 @@ namespace _Project.Code.Tests
             effects.RemoveEffectsBySource("dim");
             Program.Wait(0.3f);
             Assert.False(effects.HasEffect(first));
+            Assert.Equal(-1f, Sys.Vignette);
+
+            first = effects.ApplyEffect(Vignette("dim", 0.4f));
+            Program.Wait(0.2f);
+            second = effects.ApplyEffect(Vignette("dark", 0.8f));
+            Program.Wait(0.2f);
+            effects.RemoveEffect(first);
+            Program.Wait(0.3f);
+            Assert.Equal(0.8f, Sys.Vignette, 3);
+            effects.RemoveEffect(second);
+            Program.Wait(0.3f);
             Assert.Equal(-1f, Sys.Vignette);
         }
     }

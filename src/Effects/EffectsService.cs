@@ -48,8 +48,11 @@ namespace _Project.Code.Gameplay.Effects
                 Debug.LogError("[EffectsService] Conductor not available.");
             }
 
-            // Get or find the effects volume
-            _effectsVolume = gameObject.GetComponent<Volume>();
+            // Get or find the effects volume; one assigned in the inspector is kept
+            if (_effectsVolume == null)
+            {
+                _effectsVolume = gameObject.GetComponent<Volume>();
+            }
             if (_effectsVolume == null)
             {
                 // Create a local volume if none exists
@@ -131,6 +134,7 @@ namespace _Project.Code.Gameplay.Effects
             var activeEffect = new ActiveGameplayEffect
             {
                 Id = effectId,
+                Order = _nextEffectId,
                 Config = config,
                 StartBeat = _conductor?.TotalBeats ?? 0f,
                 DurationBeats = durationBeats
@@ -684,6 +688,14 @@ namespace _Project.Code.Gameplay.Effects
             {
                 string key = kvp.Key;
                 float baseline = kvp.Value;
+
+                // A later effect on the same key keeps its value and fades back to this baseline
+                // when it ends.
+                if (FindNextHolder(effect, key) is { } next)
+                {
+                    next.FloatBaselines[key] = baseline;
+                    continue;
+                }
                 
                 // Find the parameter by key type
                 var param = GetFloatParameterByKey(key);
@@ -704,6 +716,14 @@ namespace _Project.Code.Gameplay.Effects
             {
                 string key = kvp.Key;
                 Color baseline = kvp.Value;
+
+                // A later effect on the same key keeps its value and fades back to this baseline
+                // when it ends.
+                if (FindNextHolder(effect, key) is { } next)
+                {
+                    next.ColorBaselines[key] = baseline;
+                    continue;
+                }
                 
                 var param = GetColorParameterByKey(key);
                 if (param != null)
@@ -723,6 +743,14 @@ namespace _Project.Code.Gameplay.Effects
             {
                 string key = kvp.Key;
                 int baseline = kvp.Value;
+
+                // A later effect on the same key keeps its value and fades back to this baseline
+                // when it ends.
+                if (FindNextHolder(effect, key) is { } next)
+                {
+                    next.IntBaselines[key] = baseline;
+                    continue;
+                }
                 
                 var param = GetIntParameterByKey(key);
                 if (param != null)
@@ -737,6 +765,9 @@ namespace _Project.Code.Gameplay.Effects
                 }
             }
 
+            // Tracked so OnDestroy can kill them too
+            effect.ActiveTweens.AddRange(tweens);
+
             // When all fade-outs complete, remove visual overrides
             if (tweens.Count > 0)
             {
@@ -749,6 +780,24 @@ namespace _Project.Code.Gameplay.Effects
             {
                 CleanupEffect(effect);
             }
+        }
+
+        /// <summary>
+        /// The earliest effect applied after this one that still holds the key and is not
+        /// fading out. Its baseline is this effect's value, so it takes this one's baseline over.
+        /// </summary>
+        private ActiveGameplayEffect FindNextHolder(ActiveGameplayEffect effect, string key)
+        {
+            ActiveGameplayEffect next = null;
+            foreach (var other in _activeEffects.Values)
+            {
+                if (!other.IsRemoving && other.Order > effect.Order && (next == null || other.Order < next.Order)
+                    && (other.FloatBaselines.ContainsKey(key) || other.ColorBaselines.ContainsKey(key) || other.IntBaselines.ContainsKey(key)))
+                {
+                    next = other;
+                }
+            }
+            return next;
         }
 
         /// <summary>
@@ -938,8 +987,7 @@ namespace _Project.Code.Gameplay.Effects
             // Kill all active tweens to prevent operations on destroyed objects
             foreach (var effect in _activeEffects.Values)
             {
-                // Only the tracked fade-in and shake tweens are killed here; fade-out tweens from
-                // FadeOutVisuals are not held in ActiveTweens.
+                // The fade-in, shake and fade-out tweens are all held in ActiveTweens.
                 foreach (var tween in effect.ActiveTweens)
                 {
                     tween?.Kill(false);
@@ -960,6 +1008,10 @@ namespace _Project.Code.Gameplay.Effects
         private class ActiveGameplayEffect
         {
             public string Id;
+            /// <summary>
+            /// Grows with each effect applied, so overlapping effects know which came later.
+            /// </summary>
+            public int Order;
             public GameplayEffectConfig Config;
             public float StartBeat;
             public float DurationBeats;

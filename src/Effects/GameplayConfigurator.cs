@@ -34,7 +34,7 @@ namespace _Project.Code.Gameplay.Effects
         /// <summary>
         /// async void so Unity can call it; the map is built before the await so TriggerEffect
         /// never sees a null map, and base.OnEnable (which subscribes) runs only after the effects
-        /// service resolves.
+        /// service resolves, if the component is still enabled then.
         /// </summary>
         protected override async void OnEnable()
         {
@@ -42,6 +42,9 @@ namespace _Project.Code.Gameplay.Effects
             // Until this completes, no events are subscribed, so nothing is missed by a null
             // service except events raised before enable finishes.
             _effectsService = await ServiceLocator.WaitFor<IEffectsService>();
+            // Disabled or destroyed during the wait: OnDisable has already run, so nothing is
+            // subscribed that it would have to remove.
+            if (this == null || !isActiveAndEnabled) return;
             base.OnEnable();
         }
 

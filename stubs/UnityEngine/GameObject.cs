@@ -140,5 +140,8 @@ namespace UnityEngine
         internal bool _enabled = true;
 
         public bool enabled => _enabled;
+
+        /// <summary>Enabled on a live object: between its OnEnable and OnDisable.</summary>
+        public bool isActiveAndEnabled => _enabledCalled;
     }
 }
