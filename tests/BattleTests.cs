@@ -141,6 +141,10 @@ namespace _Project.Code.Tests
             Assert.Equal(1f, BattlePlay.Player.OrCharge);
             Assert.Equal(2, combo.Count);
             Assert.Single(charge);
+            var visual = zero.GetComponentInChildren<Renderer>();
+            Assert.Equal(2, visual.materials.Length);
+            zero.OnSpawnFromPool();
+            Assert.Single(visual.materials);
 
             Program.Wait(0.3f);
             Scene.Tap("l");

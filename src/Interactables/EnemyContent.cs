@@ -27,6 +27,7 @@ namespace _Project.Code.Gameplay.Interactables
 
         private TubeSegment _segment;
         private MaterialPropertyBlock _propertyBlock;
+        private Material[] _materialsBeforeGlitch;
 
         private ReflectionState _reflectionState = ReflectionState.Normal;
         private int _frozenLaneIndex;
@@ -173,6 +174,7 @@ namespace _Project.Code.Gameplay.Interactables
             // Reading materials gives per-renderer instances; the glitch material is appended as
             // an extra pass on top of them.
             var existing = _renderer.materials;
+            _materialsBeforeGlitch = existing;
             var combined = new Material[existing.Length + 1];
             existing.CopyTo(combined, 0);
             combined[existing.Length] = _reflectedGlitchMaterial;
@@ -200,9 +202,14 @@ namespace _Project.Code.Gameplay.Interactables
         {
             base.OnSpawnFromPool();
             // Pooled enemies must come back unreflected, or Update would keep moving them and
-            // triggers would bypass the player.
+            // triggers would bypass the player; the glitch pass goes with the reflection.
             _reflectionState = ReflectionState.Normal;
             _frozenLaneIndex = 0;
+            if (_materialsBeforeGlitch != null)
+            {
+                _renderer.materials = _materialsBeforeGlitch;
+                _materialsBeforeGlitch = null;
+            }
             UpdateVisuals();
         }
     }
