@@ -173,6 +173,19 @@ namespace _Project.Code.Tests
         }
 
         [Fact]
+        public void VisualNovel_LeftWhileALineTypes_StopsTheTypingSound()
+        {
+            Scene.Start();
+            Program.Click("menu-play");
+            Program.Wait(1f);
+            var typing = Object.FindAnyObjectByType<AudioService>().GetComponentsInChildren<AudioSource>()[2];
+            Assert.True(typing.isPlaying);
+
+            Flow.Get<IRunService>().AdvanceSection();
+            Assert.False(typing.isPlaying);
+        }
+
+        [Fact]
         public void Cutscene_FadesInHoldsFadesOutEachSlideThenAdvancesTheRun()
         {
             Scene.Start();

@@ -119,6 +119,7 @@ namespace _Project.Code.Gameplay.UI.Screens
 
             _images = null;
             _currentIndex = 0;
+            _isTransitioning = false;
 
             if (_imageElement != null)
             {
@@ -208,6 +209,12 @@ namespace _Project.Code.Gameplay.UI.Screens
         /// </summary>
         private void HandleAdvance()
         {
+            // Nothing to advance before SetImages, after Clear, or once the last slide is done.
+            if (_images == null || _currentIndex >= _images.Count)
+            {
+                return;
+            }
+
             // If mid-transition, show the current image immediately instead of skipping
             if (_isTransitioning)
             {

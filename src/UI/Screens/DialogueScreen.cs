@@ -81,6 +81,8 @@ namespace _Project.Code.Gameplay.UI.Screens
         private void OnDisable()
         {
             if (_typingCoroutine != null) StopCoroutine(_typingCoroutine);
+            // The line stays marked as typing, so a press after a re-enable completes it.
+            if (_isTyping) _audioService?.StopTyping();
             _activeSequence?.Kill();
             
             var root = _document?.rootVisualElement;
@@ -129,6 +131,8 @@ namespace _Project.Code.Gameplay.UI.Screens
         public void Clear()
         {
             if (_typingCoroutine != null) StopCoroutine(_typingCoroutine);
+            if (_isTyping) _audioService?.StopTyping();
+            _isTyping = false;
             _activeSequence?.Kill();
             
             _lines = null;
