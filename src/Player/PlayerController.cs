@@ -85,6 +85,9 @@ namespace _Project.Code.Gameplay.Player
             // service can register after the locator reports ready.
             await UniTask.WaitUntil(() => ServiceLocator.IsInitialized);
             await UniTask.WaitUntil(() => ServiceLocator.TryGet<ITubeService>(out _));
+            // Destroyed during the wait: OnDestroy has already run and would not undo what
+            // follows.
+            if (this == null) return;
 
             _conductor = ServiceLocator.Get<IConductor>();
             _eventBus = ServiceLocator.Get<IEventBus>();

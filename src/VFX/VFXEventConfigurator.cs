@@ -32,6 +32,7 @@ namespace _Project.Code.Gameplay.VFX
         
         private Dictionary<GameplayEventType, VFXEventResponse> _responseMap;
         private Dictionary<GameplayEventType, ObjectPool<Transform>> _pools;
+        private readonly List<Transform> _spawned = new List<Transform>();
 
         protected override void OnEnable()
         {
@@ -106,6 +107,13 @@ namespace _Project.Code.Gameplay.VFX
                 pool.Clear();
             }
             _pools.Clear();
+
+            // Instances still out have lost their return coroutine, so they go with the pools.
+            foreach (var vfx in _spawned)
+            {
+                if (vfx != null) Destroy(vfx.gameObject);
+            }
+            _spawned.Clear();
         }
 
         protected override void SubscribeToEvents()
@@ -193,14 +201,16 @@ namespace _Project.Code.Gameplay.VFX
             // With UseEventPosition off the effect spawns at this configurator's own position.
             Vector3 spawnPosition = response.UseEventPosition ? position : transform.position;
             Transform vfx = pool.Get(spawnPosition, Quaternion.identity);
-            // The return coroutine runs on this component, so disabling it stops pending returns
-            // and those instances are not released by this delay.
+            _spawned.Add(vfx);
+            // The return coroutine runs on this component, so disabling it stops pending returns;
+            // ClearPools destroys those instances instead.
             StartCoroutine(ReturnToPoolAfterDelay(pool, vfx, response.Duration));
         }
         
         private System.Collections.IEnumerator ReturnToPoolAfterDelay(ObjectPool<Transform> pool, Transform vfx, float delay)
         {
             yield return new WaitForSeconds(delay);
+            _spawned.Remove(vfx);
             // The instance may have been destroyed in the meantime, for example by ClearPools.
             if (vfx != null)
             {
