@@ -22,7 +22,7 @@ namespace _Project.Code.Gameplay.Battle
         /// <summary>
         /// Each ring holds 8 segments, so 3 rings give 24 health.
         /// </summary>
-        public int TotalHealth => HealthRings * 8;
+        public int TotalHealth => HealthRings * SegmentsPerRing;
         public int SegmentsPerRing => 8;
 
         [Header("Health Display")]

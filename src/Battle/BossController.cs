@@ -9,7 +9,7 @@ using UnityEngine;
 namespace _Project.Code.Gameplay.Battle
 {
     /// <summary>
-    /// BOSS-2: Главный контроллер босса.
+    /// Главный контроллер босса.
     /// Управляет health rings, состояниями, атаками и взаимодействием с игроком.
     /// 
     /// Механика Hold to Sync:
@@ -39,7 +39,7 @@ namespace _Project.Code.Gameplay.Battle
         // Cached services
         private IEventBus _eventBus;
 
-        // State machine (BOSS-2)
+        // State machine
         private BossStateController _stateController;
         private SpriteRenderer _visualRenderer;
 
@@ -51,7 +51,7 @@ namespace _Project.Code.Gameplay.Battle
         public BossConfig Config => _config;
         public BossStateController StateController => _stateController;
 
-        /// <summary>BOSS-2: Internal boss type (two sides)</summary>
+        /// <summary>Internal boss type (two sides)</summary>
         public EnemyState BossType => _config != null ? _config.BossType : EnemyState.One;
         public bool IsDefeated => _isDefeated;
         public int CurrentRingIndex => _currentRingIndex;
@@ -79,7 +79,7 @@ namespace _Project.Code.Gameplay.Battle
                 _rings.Add(new BossHealthRing(i, config.SegmentsPerRing));
             }
 
-            // BOSS-2: State machine
+            // State machine
             _stateController = GetComponent<BossStateController>();
             if (_stateController != null)
             {
@@ -119,14 +119,14 @@ namespace _Project.Code.Gameplay.Battle
 
             // Scale = tubeRadius * cos(22.5°) * HealthDisplayRatio * 1.5
             // Boss must be larger than rings, but proportional to tube
-            float scale = _tubeRadius * Mathf.Cos(Mathf.PI / 8) * _config.HealthDisplayRatio * 1.5f;
+            float scale = _tubeRadius * Mathf.Cos(Mathf.PI / _config.SegmentsPerRing) * _config.HealthDisplayRatio * 1.5f;
 
-            var bossObj = new GameObject("Visual");
-            bossObj.transform.SetParent(transform);
-            bossObj.transform.localPosition = Vector3.zero;
-            bossObj.transform.localScale = Vector3.one * scale;
+            var visualObj = new GameObject("Visual");
+            visualObj.transform.SetParent(transform);
+            visualObj.transform.localPosition = Vector3.zero;
+            visualObj.transform.localScale = Vector3.one * scale;
 
-            var sr = bossObj.AddComponent<SpriteRenderer>();
+            var sr = visualObj.AddComponent<SpriteRenderer>();
             sr.sprite = _config.BossSprite;
             
             _visualRenderer = sr;
@@ -134,7 +134,7 @@ namespace _Project.Code.Gameplay.Battle
         }
 
         /// <summary>
-        /// BOSS-2: Обновляет цвет визуала в зависимости от состояния босса.
+        /// Обновляет цвет визуала в зависимости от состояния босса.
         /// </summary>
         private void UpdateVisualColor(SpriteRenderer sr)
         {
@@ -163,7 +163,7 @@ namespace _Project.Code.Gameplay.Battle
         }
 
         /// <summary>
-        /// BOSS-2: Пытается нанести урон боссу.
+        /// Пытается нанести урон боссу.
         /// Hold to Sync: урон проходит только если босс может получать урон, полоса уязвима И игрок в правильном состоянии.
         /// </summary>
         public bool TryDamage(EnemyState incomingType, int laneIndex)
@@ -176,7 +176,7 @@ namespace _Project.Code.Gameplay.Battle
                 return false;
             }
 
-            // BOSS-2: State-based damage check
+            // State-based damage check
             if (_stateController != null && _stateController.HasActiveStrategy)
             {
                 // Check if boss can take damage

@@ -9,7 +9,7 @@ using UnityEngine;
 namespace _Project.Code.Gameplay.Battle
 {
     /// <summary>
-    /// BOSS-2: Визуализация здоровья босса как отдельных колец внутри босс-трубы.
+    /// Визуализация здоровья босса как отдельных колец внутри босс-трубы.
     /// 
     /// Каждое кольцо — это ожерелье из 8 сегментов вокруг трубы
     /// (те же 8 позиций, что и полосы трубы).
@@ -24,7 +24,7 @@ namespace _Project.Code.Gameplay.Battle
     /// - Разрушение кольца: FadeOut + ScaleDown + другие кольца сдвигаются
     /// - Подсветка: уязвимая полоска ярче, остальные приглушены
     /// 
-    /// BOSS-2 Hold to Sync: визуальные состояния отражают состояние босса:
+    /// Hold to Sync: визуальные состояния отражают состояние босса:
     /// - Текущее состояние (Neutral/Zero/One) — общая подсветка
     /// - Во время перехода цвет смешивается с нейтральным = сигнал для игрока
     /// - Уязвимая полоска — ярче остальных
@@ -460,7 +460,7 @@ namespace _Project.Code.Gameplay.Battle
             if (_colorService == null)
                 return Color.cyan;
 
-            // BOSS-2 state determines color
+            // Boss state determines color
             if (_stateController != null)
             {
                 var state = _stateController.CurrentState;

@@ -4,7 +4,7 @@ using _Project.Code.Gameplay.Interactables;
 namespace _Project.Code.Gameplay.Battle
 {
     /// <summary>
-    /// BOSS-2: Кольцо здоровья босса (логика).
+    /// Кольцо здоровья босса (логика).
     /// Кольцо уничтожается когда каждая полоса получила попадание.
     /// 
     /// Визуальное представление находится в BossHealthDisplay.cs.

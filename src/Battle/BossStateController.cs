@@ -6,7 +6,7 @@ using UnityEngine;
 namespace _Project.Code.Gameplay.Battle
 {
     /// <summary>
-    /// BOSS-2: Hold to Sync cycle. Each cycle picks a strategy by weight (its HealthProbability
+    /// Hold to Sync cycle. Each cycle picks a strategy by weight (its HealthProbability
     /// curve at the boss's remaining health fraction), turns towards its state (no damage, colours
     /// blend), then holds that state with one lane vulnerable until the hold ends. Stops once the
     /// boss is defeated.

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace _Project.Code.Gameplay.Battle
 {
     /// <summary>
-    /// BOSS-2: One Hold to Sync cycle. The boss turns to TargetState over TransitionDuration (the
+    /// One Hold to Sync cycle. The boss turns to TargetState over TransitionDuration (the
     /// silent colour signal), then holds it for HoldDuration with VulnerableLane open to damage.
     /// </summary>
     [CreateAssetMenu(fileName = "BossStrategy", menuName = "Config/Battle/BossStrategy")]
