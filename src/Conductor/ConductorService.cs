@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using _Project.Code.Core.Events;
@@ -23,7 +24,7 @@ namespace _Project.Code.Gameplay.Conductor
         private float _currentBeat;
         private int _currentMeasure;
         /// <summary>
-        /// Starts at -1 so beat 0 can still fire; Update only ever publishes beats strictly after
+        /// Starts at -1; Update only ever publishes beats strictly after
         /// the previous total, so beat 0 itself is never announced from a clean start.
         /// </summary>
         private int _lastFiredBeat = -1;
@@ -229,8 +230,8 @@ namespace _Project.Code.Gameplay.Conductor
 
         public float ToBeats(BarCount bars)
         {
-            // A default bar count returns zero without reading the current config.
-            if (bars == default(BarCount)) return 0f;
+            // BarCount.None returns zero without reading the current config.
+            if (bars == BarCount.None) return 0f;
             return (int)bars * _currentConfig.BeatsPerMeasure;
         }
 
@@ -371,8 +372,7 @@ namespace _Project.Code.Gameplay.Conductor
             _modifiers[channel].Add(modifier);
             // Rebuilds the list sorted by Priority, highest first; the product in GetMultiplier
             // does not depend on that order.
-            _modifiers[channel] = new List<TempoModifier>(
-                System.Linq.Enumerable.OrderByDescending(_modifiers[channel], m => m.Priority));
+            _modifiers[channel] = _modifiers[channel].OrderByDescending(m => m.Priority).ToList();
 
             return modifier.Id;
         }

@@ -101,10 +101,10 @@ namespace _Project.Code.Gameplay.Effects
             float durationBeats;
             if (config.Permanent)
             {
-                // float.MaxValue plus a StartBeat stays effectively infinite, and Update also
+                // TempoModifier.Permanent (float.MaxValue) plus a StartBeat stays effectively infinite, and Update also
                 // skips Permanent configs, so only RemoveEffect or RemoveEffectsBySource ends
                 // these effects.
-                durationBeats = float.MaxValue; // Permanent until removed
+                durationBeats = TempoModifier.Permanent; // Permanent until removed
             }
             else if (_conductor != null)
             {
@@ -959,7 +959,7 @@ namespace _Project.Code.Gameplay.Effects
         {
             if (_conductor == null) return;
 
-            float currentBeat = _conductor.TotalBeats;
+            float totalBeats = _conductor.TotalBeats;
             // A new list is allocated every frame, even when nothing expires.
             var toRemove = new List<string>();
 
@@ -970,7 +970,7 @@ namespace _Project.Code.Gameplay.Effects
                 // The expiry test uses the conductor's total beats, so effects keep pace with
                 // tempo changes.
                 if (!effect.Config.Permanent && 
-                    currentBeat >= effect.StartBeat + effect.DurationBeats)
+                    totalBeats >= effect.StartBeat + effect.DurationBeats)
                 {
                     toRemove.Add(kvp.Key);
                 }

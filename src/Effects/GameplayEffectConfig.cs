@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace _Project.Code.Gameplay.Effects
 {
-	// Define a ScriptableObject for gameplay effect configuration
 	[CreateAssetMenu(menuName = "Config/Effects/GameplayEffect")]
 	public class GameplayEffectConfig : ScriptableObject
 	{
