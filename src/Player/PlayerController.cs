@@ -375,10 +375,10 @@ namespace _Project.Code.Gameplay.Player
 
             // The speed is chosen so a reflected enemy covers the distance back to the spawn point
             // in ReflectTravelTime; for example, 60 units in 0.5 s gives 120 units per second.
-            float distanceToPlayer = _activeTube.Config.SpawnDistance - PlayerZ;
+            float distanceToSpawn = _activeTube.Config.SpawnDistance - PlayerZ;
             float travelTimeSeconds = _conductor.ToSeconds(_config.ReflectTravelTime);
 
-            return distanceToPlayer / travelTimeSeconds;
+            return distanceToSpawn / travelTimeSeconds;
         }
 
         private EnemyContent FindNearestEnemyInLane()
@@ -505,14 +505,14 @@ namespace _Project.Code.Gameplay.Player
             // The flip moves to the opposite side of the tube, half a turn away.
             float targetAngle = _currentAngle + Mathf.PI;
             var startPos = transform.position;
-            var midPos = _activeTube.GetPositionAtAngleUsingSegmentGeometry(targetAngle, PlayerZ, _colliderRadiusOffset);
+            var endPos = _activeTube.GetPositionAtAngleUsingSegmentGeometry(targetAngle, PlayerZ, _colliderRadiusOffset);
             var tubeOrigin = _activeTube.transform.position + new Vector3(0f, 0f, PlayerZ);
 
             float durationSeconds = _conductor.ToSeconds(_config.NegateDuration);
 
             // The path passes through the tube's center at the player's depth, so the player
             // crosses the middle instead of going around the wall.
-            Vector3[] path = { startPos, tubeOrigin, midPos };
+            Vector3[] path = { startPos, tubeOrigin, endPos };
             _negateTween = transform.DOPath(path, durationSeconds, PathType.Linear, PathMode.Ignore)
                 .SetEase(Ease.InQuad)
                 .OnComplete(OnNegateComplete);
@@ -563,10 +563,10 @@ namespace _Project.Code.Gameplay.Player
             int sides = _activeTube.GetSidesAtZ(PlayerZ);
             // The speed is set so one lane width is covered in LaneMoveTime; for example, 8 sides
             // is 45° per lane, and 0.5 beats per lane at 0.1 beats per frame gives 9° per frame.
-            float degreesPerSegment = 360f / sides;
+            float degreesPerLane = 360f / sides;
 
             float beatsPerTransition = _conductor.ToBeats(_config.LaneMoveTime);
-            float rotationSpeed = (degreesPerSegment / beatsPerTransition) * deltaBeats * Mathf.Deg2Rad;
+            float rotationSpeed = (degreesPerLane / beatsPerTransition) * deltaBeats * Mathf.Deg2Rad;
 
             if (_heldDirection.HasValue)
             {

@@ -340,10 +340,10 @@ namespace _Project.Code.Gameplay.Spawning
                 return 0f;
             }
 
-            var segmentWidth = laneWidth / count;
+            var tileWidth = laneWidth / count;
             // Centres each tile in an equal share of the lane. For example, width 3 with count 3
             // gives offsets -1, 0 and 1.
-            return -laneWidth / 2f + segmentWidth / 2f + (index * segmentWidth);
+            return -laneWidth / 2f + tileWidth / 2f + (index * tileWidth);
         }
     }
 }

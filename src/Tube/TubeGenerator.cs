@@ -68,16 +68,16 @@ namespace _Project.Code.Gameplay.Tube
             float ringHeight = length / rings;
 
             int vertexIndex = 0;
-            for (int n = 0; n < rings; n++)
+            for (int ring = 0; ring < rings; ring++)
             {
-                float z1 = n * ringHeight;
-                float z2 = (n + 1) * ringHeight;
+                float z1 = ring * ringHeight;
+                float z2 = (ring + 1) * ringHeight;
 
-                for (int o = 0; o < sides; o++)
+                for (int side = 0; side < sides; side++)
                 {
                     // The last side wraps to side 0 so the tube closes.
-                    int nextSide = (o + 1) % sides;
-                    float angle1 = angles[o];
+                    int nextSide = (side + 1) % sides;
+                    float angle1 = angles[side];
                     float angle2 = angles[nextSide];
 
                     float x1 = Mathf.Cos(angle1) * radius;
@@ -105,11 +105,11 @@ namespace _Project.Code.Gameplay.Tube
                     SetBarycentric(uv2s, uv3s, vertexIndex + 1, BarycentricB);
                     SetBarycentric(uv2s, uv3s, vertexIndex + 2, BarycentricC);
 
-                    int baseIndex = faceCounts[o];
-                    faceIndices[o][baseIndex] = vertexIndex;
-                    faceIndices[o][baseIndex + 1] = vertexIndex + 1;
-                    faceIndices[o][baseIndex + 2] = vertexIndex + 2;
-                    faceCounts[o] += VerticesPerTriangle;
+                    int baseIndex = faceCounts[side];
+                    faceIndices[side][baseIndex] = vertexIndex;
+                    faceIndices[side][baseIndex + 1] = vertexIndex + 1;
+                    faceIndices[side][baseIndex + 2] = vertexIndex + 2;
+                    faceCounts[side] += VerticesPerTriangle;
                     vertexIndex += VerticesPerTriangle;
 
                     vertices[vertexIndex] = vert2;
@@ -123,11 +123,11 @@ namespace _Project.Code.Gameplay.Tube
                     SetBarycentric(uv2s, uv3s, vertexIndex + 1, BarycentricB);
                     SetBarycentric(uv2s, uv3s, vertexIndex + 2, BarycentricC);
 
-                    baseIndex = faceCounts[o];
-                    faceIndices[o][baseIndex] = vertexIndex;
-                    faceIndices[o][baseIndex + 1] = vertexIndex + 1;
-                    faceIndices[o][baseIndex + 2] = vertexIndex + 2;
-                    faceCounts[o] += VerticesPerTriangle;
+                    baseIndex = faceCounts[side];
+                    faceIndices[side][baseIndex] = vertexIndex;
+                    faceIndices[side][baseIndex + 1] = vertexIndex + 1;
+                    faceIndices[side][baseIndex + 2] = vertexIndex + 2;
+                    faceCounts[side] += VerticesPerTriangle;
                     vertexIndex += VerticesPerTriangle;
                 }
             }
