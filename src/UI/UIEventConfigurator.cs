@@ -147,8 +147,7 @@ namespace _Project.Code.Gameplay.UI
                 // Blend falls linearly from the flash colour back to the original over the
                 // duration.
                 float t = elapsed / duration;
-                float lerpValue = 1 - t;
-                element.style.backgroundColor = Color.Lerp(originalColor, flashColor, lerpValue);
+                element.style.backgroundColor = Color.Lerp(originalColor, flashColor, 1 - t);
                 elapsed += Time.deltaTime;
                 yield return null;
             }

@@ -243,24 +243,21 @@ namespace _Project.Code.Gameplay.UI.Screens
             // DOTween animates a local progress value from 0 to 1; the setter maps it onto
             // opacity, offset and scale because style values cannot be tweened directly.
             var progress = 0f;
-            var capturedOffset = slideOffset;
-            var capturedPos = pos;
-            var capturedAnim = anim;
             
             return DOTween.To(() => progress, x =>
             {
                 progress = x;
                 el.style.opacity = x;
                 
-                if (capturedAnim == DialogueAnimation.SlideIn && capturedPos != SpeakerPosition.Center)
+                if (anim == DialogueAnimation.SlideIn && pos != SpeakerPosition.Center)
                 {
                     // A left portrait with SlideIn starts at -400 and moves to 0; at progress 0.5
                     // it sits at -200.
-                    var currentOffset = Mathf.Lerp(capturedOffset, 0f, x);
+                    var currentOffset = Mathf.Lerp(slideOffset, 0f, x);
                     el.style.translate = new StyleTranslate(new Translate(currentOffset, 0));
                 }
                         
-                if (capturedAnim == DialogueAnimation.Pop)
+                if (anim == DialogueAnimation.Pop)
                 {
                     var currentScale = Mathf.Lerp(0.5f, 1f, x);
                     el.style.scale = new StyleScale(new Scale(new Vector2(currentScale, currentScale)));
@@ -272,14 +269,13 @@ namespace _Project.Code.Gameplay.UI.Screens
         {
             var endOffset = GetSlideOffset(pos);
             var progress = 0f;
-            var capturedPos = pos;
             
             return DOTween.To(() => progress, x =>
             {
                 progress = x;
                 el.style.opacity = 1f - x;
                         
-                if (capturedPos != SpeakerPosition.Center)
+                if (pos != SpeakerPosition.Center)
                 {
                     var currentOffset = Mathf.Lerp(0f, endOffset, x);
                     el.style.translate = new StyleTranslate(new Translate(currentOffset, 0));

@@ -48,8 +48,8 @@ namespace _Project.Code.Gameplay.UI.Screens
         private void GoToMainMenu()
         {
             // Without a registered game state service the button does nothing.
-            if (ServiceLocator.TryGet<IGameStateService>(out var gsm))
-                gsm.TransitionTo<MainMenuState>();
+            if (ServiceLocator.TryGet<IGameStateService>(out var gameState))
+                gameState.TransitionTo<MainMenuState>();
         }
     }
 }
