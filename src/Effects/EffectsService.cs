@@ -101,9 +101,9 @@ namespace _Project.Code.Gameplay.Effects
             float durationBeats;
             if (config.Permanent)
             {
-                // TempoModifier.Permanent (float.MaxValue) plus a StartBeat stays effectively infinite, and Update also
-                // skips Permanent configs, so only RemoveEffect or RemoveEffectsBySource ends
-                // these effects.
+                // TempoModifier.Permanent (float.MaxValue) plus a StartBeat stays effectively
+                // infinite, and Update also skips Permanent configs, so only RemoveEffect or
+                // RemoveEffectsBySource ends these effects.
                 durationBeats = TempoModifier.Permanent; // Permanent until removed
             }
             else if (_conductor != null)
